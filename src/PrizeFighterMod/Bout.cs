@@ -232,6 +232,23 @@ internal static class Bout
         catch (Exception e) { FightCore.Log?.Warning("Prize Fighter: " + e.Message); }
     }
 
+    /// <summary>After the game has posed him: while the count or the result is on, the referee's
+    /// arm stays raised. The arm is looked up again when he is a new object.</summary>
+    public static void LateUpdate()
+    {
+        if (Time.time >= _refPoseUntil || !Roster.Alive(Roster.Ref)) return;
+        var go = Roster.Ref.gameObject;
+        if (_refArm == null || _refArmOwner != go.Pointer)
+        {
+            _refArm = null;
+            _refArmOwner = go.Pointer;
+            foreach (var t in go.GetComponentsInChildren<Transform>(true))
+                if (t.name == "mixamorig:RightArm") { _refArm = t; break; }
+        }
+        // Straight up from the shoulder.
+        if (_refArm != null) _refArm.localRotation = Quaternion.Euler(0f, 0f, 80f);
+    }
+
     static void UpdateIntro(float dt)
     {
         _timer -= dt;
@@ -701,6 +718,18 @@ internal static class Bout
         if (cur - damage <= 0.5f) { YouDown(); return false; }
 
         Arena.Cheer(0.35f);
+        return true;
+    }
+
+    /// <summary>A hit on one of the club's people. Nobody of the club is hit lethally; the bout's
+    /// own health changes pass. Only the man you're fighting, in a live round, takes the punch, and
+    /// he blocks with his Block chance: a blocked punch lands at 35%, as your guard does.</summary>
+    public static bool OnClubDamage(Il2CppScheduleOne.NPCs.NPC npc, ref float damage, ref bool isLethal)
+    {
+        isLethal = false;
+        if (SelfDamage) return true;
+        if (_phase != Phase.Round || _nat == null || npc != _nat) return false;
+        if (UnityEngine.Random.value < Opp.Block) damage *= 0.35f;
         return true;
     }
 

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Il2CppScheduleOne.PlayerScripts;
+using PrivonorCommon = FybCommon;
 
 namespace PrizeFighterMod;
 

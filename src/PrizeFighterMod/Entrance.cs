@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using ElleFen;
+using FybCommon;
 using UnityEngine;
 using ZenroLix;
 

@@ -3,6 +3,8 @@ using UnityEngine;
 using MelonLoader;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
 
+[assembly: MelonInfo(typeof(PrizeFighterMod.FightCore), "Prize Fighter", "1.0.0", "EldeLio")]
+
 // Prize Fighter: a boxing career at the Iron Bell Boxing Club in the Westville community
 // center. Sign up with Sal and fight your way to the belt.
 
