@@ -17,4 +17,14 @@ public class JobTests
         Assert.NotEmpty(HarmonyLib.Harmony.GetPatchInfo(typeof(Il2CppScheduleOne.PlayerScripts.Health.PlayerHealth)
             .GetMethod("TakeDamage"))!.Prefixes);
     }
+
+    [Fact]
+    public void SignUp_TakesTheFeeAndPutsYouOnTheLadder()
+    {
+        var said = Play.SignedUp();
+        Assert.Contains("signed up as an unranked fighter", said);
+        Assert.True(Career.SignedUp);
+        Assert.Equal(400f, S1API.Money.Money.GetCashBalance());
+        Assert.True(Play.OnScreen("Fight now"));
+    }
 }
