@@ -167,7 +167,9 @@ namespace PrizeFighterMod
 
         public static void Teardown()
         {
-            if (Root == null) return;
+            // A hall that went with the scene still has its lists cleared, so the next one starts
+            // empty; only a hall never built is skipped.
+            if (ReferenceEquals(Root, null)) return;
             // Shelter removal errors are ignored so the hall is always destroyed.
             try { FybCommon.FortifyApi.RemoveShelter("pf_arena"); } catch { }
             UnityEngine.Object.Destroy(Root);
