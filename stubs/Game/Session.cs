@@ -118,7 +118,9 @@ namespace Game
                         var key = Key(words);
                         StubEngine.SetKey(key, true);
                         Frame();
+                        // Let go for a frame, so a press right after is a new press.
                         StubEngine.SetKey(key, false);
+                        Frame();
                         break;
                     case "hold": StubEngine.SetKey(Key(words), true); break;
                     case "release": StubEngine.SetKey(Key(words), false); break;
