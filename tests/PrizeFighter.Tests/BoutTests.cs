@@ -138,7 +138,7 @@ public class BoutTests : IDisposable
         }
         Me.TakeDamage(100f);
         Mash(15);
-        Play.Run("wait 3");
+        Play.Run("wait 2.5");
         Assert.Equal(0, Career.Losses);
         Assert.Contains("TKO (three knockdowns) in round 1", Play.Run("wait 0.6"));
         Assert.Equal(1, Career.Losses);

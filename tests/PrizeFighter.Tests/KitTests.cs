@@ -21,11 +21,13 @@ public class KitTests
         Play.NewGame();
         var bag = new ItemSpec { Id = "kit_test_bag", Name = "Bag", Price = 10f, Stores = new[] { "Hardware Store", "Corner Store" } };
         var hidden = new ItemSpec { Id = "kit_test_hidden", Name = "Hidden", NotSold = true, Stores = new[] { "Hardware Store", "Back Room" } };
+        // Only the test's items are registered again, so the mod's keep their definitions.
+        var mods = Catalog.Items.ToList();
+        Catalog.Items.Clear();
         Catalog.Add(bag);
         Catalog.Add(hidden);
         try
         {
-            // Registered again, so the test's items get their definitions.
             typeof(Registration).GetField("_registered", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, false);
             Registration.ResetForNewScene();
             Play.Run("wait 2.5");
@@ -42,8 +44,8 @@ public class KitTests
         }
         finally
         {
-            Catalog.Items.Remove(bag);
-            Catalog.Items.Remove(hidden);
+            Catalog.Items.Clear();
+            Catalog.Items.AddRange(mods);
             Play.NewGame();
         }
     }
