@@ -179,7 +179,6 @@ namespace UnityEngine
             MoveToScene(SceneManager.Active);
         }
 
-        public bool activeSelf => _active;
         public bool activeInHierarchy => _active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public void SetActive(bool value) { _active = value; }
 
@@ -446,7 +445,6 @@ namespace UnityEngine.SceneManagement
     {
         internal SceneData Data;
         public string name => Data?.Name;
-        public bool IsValid() => Data != null;
     }
 
     public static class SceneManager

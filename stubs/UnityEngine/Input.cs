@@ -32,7 +32,6 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => !StubEngine.Held(key) && StubEngine.WasHeld(key);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static Vector3 mousePosition => StubEngine.MousePosition;
     }
 }
@@ -64,6 +63,5 @@ namespace UnityEngine.InputSystem.Controls
         internal ButtonControl(KeyCode key) { _key = key; }
         public bool isPressed => Input.GetKey(_key);
         public bool wasPressedThisFrame => Input.GetKeyDown(_key);
-        public bool wasReleasedThisFrame => Input.GetKeyUp(_key);
     }
 }

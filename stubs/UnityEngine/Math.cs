@@ -56,11 +56,6 @@ namespace UnityEngine
             var d = target - current; float m = d.magnitude;
             return m <= maxDelta || m == 0f ? target : current + d / m * maxDelta;
         }
-        public static Vector3 ProjectOnPlane(Vector3 v, Vector3 normal)
-        {
-            float n = Dot(normal, normal);
-            return n < Mathf.Epsilon ? v : v - normal * (Dot(v, normal) / n);
-        }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);

@@ -9,7 +9,7 @@ namespace UnityEngine.AI
     {
         private Vector3 _destination;
         public bool hasPath { get; private set; }
-        public bool isStopped, updatePosition = true;
+        public bool isStopped;
         public float speed = 3.5f;
         public int agentTypeID;
 
@@ -32,7 +32,6 @@ namespace UnityEngine.AI
         }
 
         /// <summary>Straight-line distance left to the destination (no nav mesh to path over).</summary>
-        public float remainingDistance => hasPath ? Vector3.Distance(transform.position, _destination) : 0f;
     }
 }
 

@@ -14,7 +14,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
         /// <summary>The rigidbody on this object or above it.</summary>
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>(true);
     }

@@ -57,7 +57,6 @@ namespace UnityEngine
         public Color color = Color.white;
         public Material(Shader shader) { this.shader = shader; }
         public void SetFloat(string name, float value) => _floats[name] = value;
-        public float GetFloat(string name) => _floats.TryGetValue(name, out var v) ? v : 0f;
     }
 
     public class Mesh : Object
