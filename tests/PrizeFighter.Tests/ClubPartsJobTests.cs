@@ -29,7 +29,7 @@ public class ClubPartsJobTests
         foreach (var n in Roster.All())
         {
             var nat = Roster.Native(n);
-            Assert.False(nat.isVisible);
+            Assert.False(nat.isVisible || nat.GetComponent<CapsuleCollider>().enabled);
             Assert.True(Vector3.Distance(nat.transform.position, new Vector3(-145.2f, -3.85f, 70f)) < 3f, nat.fullName);
         }
         Play.GoIn();

@@ -173,6 +173,8 @@ public class JobTests
             Play.FightNow();
             Play.Run("hold Mouse1", "hold LeftAlt", "hold LeftShift", "press Slash", "release LeftShift", "release LeftAlt", "wait 1.5");
             Assert.True(Play.OnScreen("Mash SPACE to get up!"));
+            var refArm = Roster.Ref.gameObject.GetComponentsInChildren<Transform>(true).First(t => t.name == "mixamorig:RightArm");
+            Assert.Equal(Quaternion.Euler(0f, 0f, 80f), refArm.localRotation);
             for (int i = 0; i < 9; i++) Play.Run("press Space", "wait 0.04");
             Assert.True(Play.OnScreen("You're up at 1!") && Bout.Live);
             var said = KnockHimOut();
