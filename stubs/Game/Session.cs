@@ -114,14 +114,7 @@ namespace Game
                     case "wait": Frames((int)Math.Round(Num(words, 1) * 30f)); break;
                     case "at": StubWorld.PutPlayer(new Vector3(Num(words, 1), Num(words, 2), Num(words, 3))); break;
                     case "look": StubWorld.LookAt(new Vector3(Num(words, 1), Num(words, 2), Num(words, 3))); break;
-                    case "press":
-                        var key = Key(words);
-                        StubEngine.SetKey(key, true);
-                        Frame();
-                        // Let go for a frame, so a press right after is a new press.
-                        StubEngine.SetKey(key, false);
-                        Frame();
-                        break;
+                    case "press": Press(Key(words)); break;
                     case "hold": StubEngine.SetKey(Key(words), true); break;
                     case "release": StubEngine.SetKey(Key(words), false); break;
                     case "click": Click(rest); break;
@@ -158,9 +151,15 @@ namespace Game
             var hit = _drawn.LastOrDefault(d => d.Text == text);
             if (hit == null) { Console.Out.WriteLine($"No \"{text}\" on the screen."); return; }
             StubEngine.MousePosition = new Vector2(hit.Rect.center.x, UnityEngine.Screen.height - hit.Rect.center.y);
-            StubEngine.SetKey(KeyCode.Mouse0, true);
+            Press(KeyCode.Mouse0);
+        }
+
+        // Down for a frame, then let go for a frame, so a press right after is a new press.
+        private static void Press(KeyCode key)
+        {
+            StubEngine.SetKey(key, true);
             Frame();
-            StubEngine.SetKey(KeyCode.Mouse0, false);
+            StubEngine.SetKey(key, false);
             Frame();
         }
 

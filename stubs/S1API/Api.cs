@@ -14,8 +14,6 @@ namespace S1API.Items
     {
         internal readonly Native.ItemDefinition S1ItemDefinition;
         internal ItemDefinition(Native.ItemDefinition def) { S1ItemDefinition = def; }
-        public string ID => S1ItemDefinition.ID;
-        public string Name => S1ItemDefinition.Name;
     }
 
     /// <summary>How an item behaves in the player's hands.</summary>
@@ -95,7 +93,6 @@ namespace S1API.Shops
     {
         private readonly ShopInterface _shop;
         internal Shop(ShopInterface shop) { _shop = shop; }
-        public string Name => _shop.ShopName;
         public bool HasItem(string itemId) => _shop.Listings.Any(l => l.Item?.ID == itemId);
 
         public void AddItem(Items.ItemDefinition item)
