@@ -1,20 +1,46 @@
 // Stand-in for the interop runtime (Il2CppInterop, Il2CppSystem): engine objects carry a unique
-// Pointer, arrays wrap managed arrays, and there are no native classes here, so every class and
-// field pointer is zero.
+// Pointer, arrays wrap managed arrays, and the managed class is the native class here, so class and
+// field pointers are indexes into a list IL2CPP keeps.
 using System.Collections;
+using System.Reflection;
 
 namespace Il2CppInterop.Runtime
 {
     public static class IL2CPP
     {
-        // No native classes, so no native fields either.
-        public static IntPtr GetIl2CppField(IntPtr klass, string fieldName) => IntPtr.Zero;
-        public static int il2cpp_field_get_flags(IntPtr field) => 0;
+        // A class or field pointer is its place in this list plus one, so zero stays "none".
+        private static readonly List<MemberInfo> Known = new();
+
+        internal static IntPtr PointerTo(MemberInfo item)
+        {
+            lock (Known)
+            {
+                int i = Known.IndexOf(item);
+                if (i < 0) { Known.Add(item); i = Known.Count - 1; }
+                return new IntPtr(i + 1);
+            }
+        }
+
+        private static MemberInfo At(IntPtr pointer)
+        {
+            long i = pointer.ToInt64();
+            lock (Known) return i > 0 && i <= Known.Count ? Known[(int)i - 1] : null;
+        }
+
+        /// <summary>The field of that name on the class, static or not, public or not; zero for none.</summary>
+        public static IntPtr GetIl2CppField(IntPtr klass, string fieldName)
+        {
+            var field = (At(klass) as Type)?.GetField(fieldName, BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            return field == null ? IntPtr.Zero : PointerTo(field);
+        }
+
+        /// <summary>The runtime's field flags share their bits with FieldAttributes (static 0x0010, literal 0x0040).</summary>
+        public static int il2cpp_field_get_flags(IntPtr field) => (int)((FieldInfo)At(field)).Attributes;
     }
 
     public static class Il2CppClassPointerStore<T>
     {
-        public static IntPtr NativeClassPtr = IntPtr.Zero;
+        public static IntPtr NativeClassPtr = IL2CPP.PointerTo(typeof(T));
     }
 }
 

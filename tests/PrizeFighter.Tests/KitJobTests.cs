@@ -54,9 +54,12 @@ public class KitJobTests
     }
 
     [Fact]
-    public void Writable_IsFalseForAClassWithNoNativePointer()
+    public void Writable_IsTrueOnlyForAStaticFieldThatIsNotAConstant()
     {
-        Assert.False(Statics.Writable<Il2CppScheduleOne.PlayerScripts.Player>(nameof(Il2CppScheduleOne.PlayerScripts.Player.Local)));
+        Assert.True(Statics.Writable<Il2CppScheduleOne.PlayerScripts.Player>(nameof(Il2CppScheduleOne.PlayerScripts.Player.Local)));
+        Assert.False(Statics.Writable<Il2CppScheduleOne.Persistence.SaveManager>(nameof(Il2CppScheduleOne.Persistence.SaveManager.PlayerFile)));
+        Assert.False(Statics.Writable<Il2CppScheduleOne.PlayerScripts.Player>(nameof(Il2CppScheduleOne.PlayerScripts.Player.Health)));
+        Assert.False(Statics.Writable<Il2CppScheduleOne.PlayerScripts.Player>("Nothing"));
     }
 
     private static readonly List<(Rect R, string Text, int Size, Texture2D Back)> Labels = new();
