@@ -19,7 +19,7 @@ namespace Game
         private static readonly List<MelonMod> Mods = new();
         private static List<DrawnText> _drawn = new();
         private static string _saveDir;
-        private static bool _started, _inGame;
+        private static bool _started;
 
         /// <summary>Every text drawn on the last frame.</summary>
         public static IReadOnlyList<DrawnText> Drawn => _drawn;
@@ -86,11 +86,18 @@ namespace Game
 
         private static void Frames(int n) { for (int i = 0; i < n; i++) Frame(); }
 
+        // Back to the main menu, with a frame for the mods to see the game scene go.
+        private static void Unload()
+        {
+            if (Il2CppScheduleOne.PlayerScripts.Player.Local == null) return;
+            StubWorld.UnloadGame();
+            Frame();
+        }
+
         private static void Load()
         {
-            if (_inGame) { StubWorld.UnloadGame(); Frame(); }
+            Unload();
             StubWorld.LoadGame(_saveDir);
-            _inGame = true;
             Frame();
         }
 
@@ -128,9 +135,7 @@ namespace Game
                     case "fill": StubWorld.FillInventory(); break;
                     case "empty": StubWorld.EmptyInventory(); break;
                     case "save": StubWorld.Save(); break;
-                    case "menu":
-                        if (_inGame) { StubWorld.UnloadGame(); _inGame = false; Frame(); }
-                        break;
+                    case "menu": Unload(); break;
                     case "load": Load(); break;
                     case "guest": StubWorld.JoinAsGuest(ulong.Parse(words[1], CultureInfo.InvariantCulture)); break;
                     case "quit": return false;
