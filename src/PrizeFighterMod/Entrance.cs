@@ -464,6 +464,7 @@ internal static class Entrance
         }
         _front = null;
         _placed = false;
+        _canopyLo = _canopyHi = float.NaN;
         try { _poi?.Remove(); } catch { }
         _poi = null;
         Inside = false;
@@ -553,7 +554,7 @@ internal static class Entrance
         }
     }
 
-    // Null if the player may walk in now.
+    // Null if the player may walk in now; empty (no hint) when arrested or dead.
     private static string? WhyNot(Il2CppScheduleOne.PlayerScripts.Player me)
     {
         try { if (me.IsInVehicle) return "Iron Bell Boxing Club: get out of the vehicle first"; } catch { }
@@ -565,7 +566,7 @@ internal static class Entrance
                 return "Iron Bell Boxing Club: the doorman won't let you in with the cops on your tail";
         }
         catch { }
-        try { if (me.IsArrested || me.Health == null || !me.Health.IsAlive) return null; } catch { }
+        try { if (me.IsArrested || me.Health == null || !me.Health.IsAlive) return ""; } catch { }
         return null;
     }
 

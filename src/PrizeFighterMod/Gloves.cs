@@ -43,7 +43,7 @@ namespace PrizeFighterMod
                     Models.Mat("pf_glove_cuff", Color.white, 0f, 0.3f), new Vector3(90f, 0f, 0f));
             }
             foreach (var c in _template.GetComponentsInChildren<Collider>(true))
-                UnityEngine.Object.Destroy(c);
+                UnityEngine.Object.DestroyImmediate(c);
             return _template;
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for the engine's object model: Object (Unity's null, Instantiate as a deep copy,
-// deferred Destroy), GameObject, Component, Behaviour, MonoBehaviour and Transform (parents,
-// world and local transforms, Find by path) and the scenes that hold the root objects.
+// deferred Destroy, DestroyImmediate), GameObject, Component, Behaviour, MonoBehaviour and
+// Transform (parents, world and local transforms, Find by path) and the scenes that hold the root
+// objects.
 using System.Collections;
 using System.Reflection;
 using Il2CppInterop.Runtime.InteropTypes;
@@ -38,6 +39,7 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) => StubEngine.QueueDestroy(obj, float.NegativeInfinity);
         public static void Destroy(Object obj, float t) => StubEngine.QueueDestroy(obj, Time.time + t);
+        public static void DestroyImmediate(Object obj) { if (obj != null) obj.DestroyNow(); }
 
         /// <summary>Keeps a root object (and what hangs under it) through scene unloads.</summary>
         public static void DontDestroyOnLoad(Object target)
