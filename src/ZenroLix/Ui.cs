@@ -111,8 +111,9 @@ internal static class Ui
     {
         if (tex == null) return;
         // Keyed by native pointer. This cache grows by one entry per distinct texture and is never
-        // cleared.
-        if (!Pictures.TryGetValue(tex.Pointer, out var s) || s == null)
+        // cleared. A style whose texture was destroyed is rebuilt, since a new texture may get its
+        // pointer.
+        if (!Pictures.TryGetValue(tex.Pointer, out var s) || s == null || s.normal.background == null)
         {
             s = new GUIStyle(); s.normal.background = tex;
             s.border = new RectOffset(0, 0, 0, 0); s.padding = new RectOffset(0, 0, 0, 0);
