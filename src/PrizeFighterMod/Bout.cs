@@ -127,10 +127,10 @@ internal static class Bout
         Intro.Clear();
         Intro.Add(_title ? "Ladies and gentlemen... this bout is for the Iron Bell championship of Hyland Point!"
                          : "Ladies and gentlemen, welcome to fight night at the Iron Bell!");
-        int pWins = f.Wins + Career.LostTo[f.Index];
-        int pLoss = f.Losses + Career.Beaten[f.Index];
+        int hisWins = f.Wins + Career.LostTo[f.Index];
+        int hisLosses = f.Losses + Career.Beaten[f.Index];
         string blueRecord = Career.Champion ? "the challenger" : Career.SlotOf(f) == 0 ? "the reigning, defending champion of the world" : $"ranked {Career.RankLabel(Career.SlotOf(f))}";
-        Intro.Add($"In the blue corner, {blueRecord}, from {f.From}: {pWins} wins, {pLoss} losses, {f.Kos} by knockout... {f.Name.ToUpperInvariant()}!");
+        Intro.Add($"In the blue corner, {blueRecord}, from {f.From}: {hisWins} wins, {hisLosses} losses, {f.Kos} by knockout... {f.Name.ToUpperInvariant()}!");
         string you = PlayerName();
         string redRecord = Career.Champion ? "the champion" : Career.Rank >= 10 ? "making his debut, the unranked newcomer" : $"ranked {Career.RankName}, with a record of {Career.Record}";
         Intro.Add($"And in the red corner, {redRecord}... {you.ToUpperInvariant()}!");
@@ -860,12 +860,12 @@ internal static class Bout
                 // round 10-9.
                 float m = Dealt[r] + (float)(rnd.NextDouble() - 0.5) * 0.06f;
                 float him = Taken[r] * 0.8f + (float)(rnd.NextDouble() - 0.5) * 0.06f;
-                int ma = 10, hi = 10;
-                if (m > him + 0.02f) hi = 9; else if (him > m + 0.02f) ma = 9;
+                int myPoints = 10, hisPoints = 10;
+                if (m > him + 0.02f) hisPoints = 9; else if (him > m + 0.02f) myPoints = 9;
                 // Each knockdown in the round costs the fallen fighter one more point. So a round
                 // you won 10-9 but in which you went down once scores 9-9.
-                ma -= DownsYou[r]; hi -= DownsOpp[r];
-                a += ma; b += hi;
+                myPoints -= DownsYou[r]; hisPoints -= DownsOpp[r];
+                a += myPoints; b += hisPoints;
             }
             cards.Add($"{a}-{b}");
             // An even card counts for neither fighter.

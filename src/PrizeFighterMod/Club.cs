@@ -227,12 +227,12 @@ internal static class Club
         else if (!Career.SignedUp) DrawSignUp(right);
         else DrawNextFight(right);
 
-        var byy = r.yMax - 56f;
-        if (PrivonorCommon.FortifyApi.UiButton(new Rect(r.x + 24f, byy, 160f, 38f), _rankings ? "Back" : "Rankings", true, false, 17))
+        var buttonsY = r.yMax - 56f;
+        if (PrivonorCommon.FortifyApi.UiButton(new Rect(r.x + 24f, buttonsY, 160f, 38f), _rankings ? "Back" : "Rankings", true, false, 17))
         {
             _rankings = !_rankings;
         }
-        if (PrivonorCommon.FortifyApi.UiButton(new Rect(r.xMax - 184f, byy, 160f, 38f), "Close", true, false, 17))
+        if (PrivonorCommon.FortifyApi.UiButton(new Rect(r.xMax - 184f, buttonsY, 160f, 38f), "Close", true, false, 17))
         {
             CloseMenu();
         }
@@ -246,10 +246,10 @@ internal static class Club
             "Fights are three rounds (five for the title). Hold the left mouse button to load a punch and let go to throw it. " +
             "Hold the right mouse button to keep your guard up.",
             15, Color.white, TextAnchor.UpperLeft, false);
-        var fee = Money();
+        var cash = Money();
         // This only greys out the button. TakeCash checks the balance again when clicked.
-        var ok = fee >= 100f;
-        PrivonorCommon.FortifyApi.UiText(new Rect(r.x, r.y + 200f, r.width, 24f), $"Boxing license: ${100}  (you have ${fee:N0} cash)", 15, ok ? Color.white : new Color(1f, 0.5f, 0.4f), TextAnchor.MiddleLeft, false);
+        var ok = cash >= 100f;
+        PrivonorCommon.FortifyApi.UiText(new Rect(r.x, r.y + 200f, r.width, 24f), $"Boxing license: ${100}  (you have ${cash:N0} cash)", 15, ok ? Color.white : new Color(1f, 0.5f, 0.4f), TextAnchor.MiddleLeft, false);
         if (PrivonorCommon.FortifyApi.UiButton(new Rect(r.x, r.y + 236f, 260f, 44f), $"Sign up (${100})", ok, false, 17))
         {
             if (TakeCash(100))
@@ -278,9 +278,9 @@ internal static class Club
         // The record shown for the opponent counts his fights with the player too: times he beat
         // the player go into his wins, times the player beat him into his losses. For example,
         // 12-3 with two player wins and one player loss shows as 13-5.
-        var ratingWins = opp.Wins + Career.LostTo[opp.Index];
-        var ratingLosses = opp.Losses + Career.Beaten[opp.Index];
-        PrivonorCommon.FortifyApi.UiText(new Rect(r.x, r.y + 64f, r.width, 22f), $"{Career.RankLabel(slot)}  -  {opp.StyleName}  -  {ratingWins}-{ratingLosses} ({opp.Kos} KO)  -  from {opp.From}", 14, Dim, TextAnchor.MiddleLeft, false);
+        var hisWins = opp.Wins + Career.LostTo[opp.Index];
+        var hisLosses = opp.Losses + Career.Beaten[opp.Index];
+        PrivonorCommon.FortifyApi.UiText(new Rect(r.x, r.y + 64f, r.width, 22f), $"{Career.RankLabel(slot)}  -  {opp.StyleName}  -  {hisWins}-{hisLosses} ({opp.Kos} KO)  -  from {opp.From}", 14, Dim, TextAnchor.MiddleLeft, false);
         PrivonorCommon.FortifyApi.UiText(new Rect(r.x, r.y + 94f, r.width, 44f), "Sal: \"" + opp.Tip + "\"", 15, Color.white, TextAnchor.UpperLeft, false);
 
         var purse = Career.Purse(opp);
@@ -314,13 +314,13 @@ internal static class Club
         {
             var rank = row.Item1;
             var name = row.Item2;
-            var mark = row.Item3;
+            var record = row.Item3;
             var me = row.Item5;
             var line = new Rect(r.x, y, r.width, 27f);
             if (me) PrivonorCommon.FortifyApi.UiFill(line, new Color(0.95f, 0.78f, 0.35f, 0.22f));
             PrivonorCommon.FortifyApi.UiText(new Rect(line.x + 6f, line.y, 90f, line.height), rank, 14, rank == "Champion" ? Gold : Dim, TextAnchor.MiddleLeft, true);
             PrivonorCommon.FortifyApi.UiText(new Rect(line.x + 96f, line.y, 250f, line.height), name, 15, Color.white, TextAnchor.MiddleLeft, me);
-            PrivonorCommon.FortifyApi.UiText(new Rect(line.x + 330f, line.y, 70f, line.height), mark, 14, Dim, TextAnchor.MiddleRight, false);
+            PrivonorCommon.FortifyApi.UiText(new Rect(line.x + 330f, line.y, 70f, line.height), record, 14, Dim, TextAnchor.MiddleRight, false);
             y += 29f;
         }
         if (!Career.SignedUp)

@@ -129,21 +129,21 @@ internal static class Entrance
             else wall.Encapsulate(r.bounds);
         }
         var c = doorBounds.center;
-        var toB = c - wall.center;
-        toB.y = 0f;
+        var toDoor = c - wall.center;
+        toDoor.y = 0f;
         var facing = bestDoor.forward;
         facing.y = 0f;
         if (facing.sqrMagnitude < 0.01f) facing = Vector3.forward;
         facing.Normalize();
         // Flips the door's forward so it points from the wall centre toward the opening.
-        Out = Vector3.Dot(facing, toB) >= 0f ? facing : -facing;
+        Out = Vector3.Dot(facing, toDoor) >= 0f ? facing : -facing;
         // When the door's right axis lines up with the outward direction (|dot| > 0.8), the
         // model's forward runs along the wall, so right is used instead.
-        if (Mathf.Abs(Vector3.Dot(bestDoor.right, toB.normalized)) > 0.8f)
+        if (Mathf.Abs(Vector3.Dot(bestDoor.right, toDoor.normalized)) > 0.8f)
         {
             var alt = bestDoor.right;
             alt.y = 0f;
-            Out = (Vector3.Dot(alt, toB) >= 0f ? alt : -alt).normalized;
+            Out = (Vector3.Dot(alt, toDoor) >= 0f ? alt : -alt).normalized;
         }
 
         // Ground under the opening: step out, look down from head height.
@@ -319,9 +319,9 @@ internal static class Entrance
             bool flat = true;
             // Each pair is a height offset and a sideways offset. The face counts as flat only if
             // all six points lie within 0.18 m of the middle reading.
-            foreach (var (dx, dz) in new[] { (-0.45f, 0f), (0.45f, 0f), (0f, -1.6f), (0f, 1.6f), (-0.45f, -1.5f), (-0.45f, 1.5f) })
+            foreach (var (dh, side) in new[] { (-0.45f, 0f), (0.45f, 0f), (0f, -1.6f), (0f, 1.6f), (-0.45f, -1.5f), (-0.45f, 1.5f) })
             {
-                var h = WallHit(top + dx, dz);
+                var h = WallHit(top + dh, side);
                 if (float.IsNaN(h) || Mathf.Abs(h - mid) > 0.18f) { flat = false; break; }
             }
             if (!flat) continue;

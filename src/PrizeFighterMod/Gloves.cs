@@ -128,7 +128,7 @@ namespace PrizeFighterMod
             // the long axis; the thumb's base, made perpendicular to that, gives the other one.
             Vector3 up = Vector3.up;
             // Defaults if a bone is missing: up is Y, across is X.
-            Vector3 ref_ = Vector3.right;
+            Vector3 thumbAxis = Vector3.right;
             var fingerBase = Find(hand, "mixamorig:" + side + "HandMiddle1");
             var thumbBase = Find(hand, "mixamorig:" + side + "HandThumb1");
             if (fingerBase != null)
@@ -139,12 +139,12 @@ namespace PrizeFighterMod
                 // Removes the part of the thumb direction that lies along the finger axis.
                 across -= Vector3.Dot(across, up) * up;
                 // If the thumb lies on the finger axis, keep X.
-                if (across.sqrMagnitude > 1e-8f) ref_ = across.normalized;
+                if (across.sqrMagnitude > 1e-8f) thumbAxis = across.normalized;
             }
 
             // The two hands are mirror images, so the cross product runs the other way on
             // the left, and the left glove is mirrored on X.
-            Vector3 fwd = right ? Vector3.Cross(ref_, up) : Vector3.Cross(up, ref_);
+            Vector3 fwd = right ? Vector3.Cross(thumbAxis, up) : Vector3.Cross(up, thumbAxis);
             // Fallback for when across and up come out parallel.
             if (fwd.sqrMagnitude < 1e-6f) fwd = Vector3.Cross(up, Vector3.right);
 

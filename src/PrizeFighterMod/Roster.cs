@@ -191,8 +191,8 @@ namespace PrizeFighterMod
             // where he spawned. This loop walks All(), not Spots, so Hide may add entries here.
             foreach (var n in All()) if (Alive(n) && !Spots.ContainsKey(n.gameObject.Pointer)) Hide(n); // a new character arrived, he is not anywhere
             // Unscaled time, so the sweep keeps running when the game's time scale is zero.
-            bool namersTurn = Time.unscaledTime >= _nextCheck;
-            if (namersTurn) _nextCheck = Time.unscaledTime + 1f;
+            bool sweepDue = Time.unscaledTime >= _nextCheck;
+            if (sweepDue) _nextCheck = Time.unscaledTime + 1f;
             foreach (var s in Spots.Values)
             {
                 if (!Alive(s.N)) continue;
@@ -206,7 +206,7 @@ namespace PrizeFighterMod
                     try { down = !s.N.IsConscious; } catch { }
                     if (!down) try { t.SetPositionAndRotation(s.Pos, Quaternion.Euler(0, s.Yaw, 0)); } catch { }
                 }
-                if (!s.Shown && namersTurn)
+                if (!s.Shown && sweepDue)
                 {
                     var nat = Native(s.N);
                     // If something shows a hidden character again, the sweep hides him and turns

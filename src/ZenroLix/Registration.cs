@@ -77,9 +77,9 @@ internal static class Registration
         {
             // Shop categories are copied from "largestoragerack". If that item is missing or has
             // no categories, ours keep the ones they were built with.
-            var reference_silo = SRegistry.GetItem<Il2CppScheduleOne.ItemFramework.StorableItemDefinition>("largestoragerack");
-            if (reference_silo != null && reference_silo.ShopCategories != null && reference_silo.ShopCategories.Count > 0)
-                reference = reference_silo.ShopCategories;
+            var rack = SRegistry.GetItem<Il2CppScheduleOne.ItemFramework.StorableItemDefinition>("largestoragerack");
+            if (rack != null && rack.ShopCategories != null && rack.ShopCategories.Count > 0)
+                reference = rack.ShopCategories;
         }
         catch { }
 

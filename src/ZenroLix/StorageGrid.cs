@@ -19,7 +19,7 @@ internal static class StorageGrid
     /// </summary>
     private static bool _changed, _btnMoved;
     private static bool _patched;
-    private static GridLayoutGroup.Constraint _was;
+    private static GridLayoutGroup.Constraint _constraintWas;
     private static int _countWas;
     private static Vector2 _btnWas;
 
@@ -53,7 +53,7 @@ internal static class StorageGrid
     {
         var grid = menu?.SlotGridLayout;
         if (grid == null || cols < 1) return;
-        if (!_changed) { _was = grid.constraint; _countWas = grid.constraintCount; _changed = true; }
+        if (!_changed) { _constraintWas = grid.constraint; _countWas = grid.constraintCount; _changed = true; }
         // For example, 10 slots in 4 columns make 3 rows, so the button moves down 2 × (cell
         // height + spacing).
         int rows = Mathf.CeilToInt(slots / (float)cols);
@@ -75,7 +75,7 @@ internal static class StorageGrid
         {
             var m = Il2CppScheduleOne.DevUtilities.Singleton<Il2CppScheduleOne.UI.StorageMenu>.Instance;
             var grid = m != null ? m.SlotGridLayout : null;
-            if (_changed && grid != null) { grid.constraint = _was; grid.constraintCount = _countWas; }
+            if (_changed && grid != null) { grid.constraint = _constraintWas; grid.constraintCount = _countWas; }
             var close = m != null ? m.CloseButtonContainer : null;
             if (_btnMoved && close != null) close.anchoredPosition = _btnWas;
         }
