@@ -12,7 +12,7 @@ internal static class Belt
     {
         ZenroLix.Catalog.Add(new ZenroLix.ItemSpec
         {
-            Id = "pf_belt", Name = "Iron Bell Championship Belt",
+            Id = FightCore.BeltId, Name = "Iron Bell Championship Belt",
             Description = "The Iron Bell championship belt, on its stand. You took it in the ring. Put it on show anywhere.",
             Price = 2500f, Kind = ZenroLix.PlaceKind.Ground, StackLimit = 5, NotSold = true,
             IconColor = new Color(0.85f, 0.65f, 0.15f),
@@ -28,8 +28,7 @@ internal static class Belt
         // failure from a full inventory.
         try
         {
-            // This id must match the Id set in Register.
-            var def = Il2CppScheduleOne.Registry.GetItem<Il2CppScheduleOne.ItemFramework.ItemDefinition>("pf_belt");   // catalog'd above, so resolvable once the Registry is up
+            var def = Il2CppScheduleOne.Registry.GetItem<Il2CppScheduleOne.ItemFramework.ItemDefinition>(FightCore.BeltId);   // catalog'd above, so resolvable once the Registry is up
             var inv = PlayerSingleton<Il2CppScheduleOne.PlayerScripts.PlayerInventory>.Instance;
             var inst = def?.GetDefaultInstance(1);
             // Room is checked before adding, so a full inventory gets nothing. A missing

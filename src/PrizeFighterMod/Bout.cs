@@ -132,7 +132,7 @@ internal static class Bout
         string blueRecord = Career.Champion ? "the challenger" : Career.SlotOf(f) == 0 ? "the reigning, defending champion of the world" : $"ranked {Career.RankLabel(Career.SlotOf(f))}";
         Intro.Add($"In the blue corner, {blueRecord}, from {f.From}: {hisWins} wins, {hisLosses} losses, {f.Kos} by knockout... {f.Name.ToUpperInvariant()}!");
         string you = PlayerName();
-        string redRecord = Career.Champion ? "the champion" : Career.Rank >= 10 ? "making his debut, the unranked newcomer" : $"ranked {Career.RankName}, with a record of {Career.Record}";
+        string redRecord = Career.Champion ? "the champion" : Career.Rank >= Career.Unranked ? "making his debut, the unranked newcomer" : $"ranked {Career.RankName}, with a record of {Career.Record}";
         Intro.Add($"And in the red corner, {redRecord}... {you.ToUpperInvariant()}!");
         Intro.Add(Opp.Short + ": \"" + f.Line + "\"");
         Intro.Add("Lou Parker: \"Clean fight. Protect yourselves at all times. Touch gloves... and BOX!\"");
@@ -192,7 +192,7 @@ internal static class Bout
                 // 1 it is unchanged, and with d = 0.5 it is divided by 0.8, which makes it longer.
                 vpw.CooldownDuration = Opp.Cooldown / (1f + (d - 1f) * 0.4f);
             }
-            _cb.GiveUpRange = BasePunch;                  // never give up on you mid-fight
+            _cb.GiveUpRange = 40f;                        // never give up on you mid-fight
             _cb.GiveUpAfterSuccessfulHits = 100000;
             _cb.DefaultSearchTime = 60f;
             // Lerp clamps Move to 0..1, so speed stays within 0.35..0.85.

@@ -248,16 +248,16 @@ internal static class Club
             15, Color.white, TextAnchor.UpperLeft, false);
         var cash = Money();
         // This only greys out the button. TakeCash checks the balance again when clicked.
-        var ok = cash >= 100f;
-        PrivonorCommon.FortifyApi.UiText(new Rect(r.x, r.y + 200f, r.width, 24f), $"Boxing license: ${100}  (you have ${cash:N0} cash)", 15, ok ? Color.white : new Color(1f, 0.5f, 0.4f), TextAnchor.MiddleLeft, false);
-        if (PrivonorCommon.FortifyApi.UiButton(new Rect(r.x, r.y + 236f, 260f, 44f), $"Sign up (${100})", ok, false, 17))
+        var ok = cash >= Career.LicenseFee;
+        PrivonorCommon.FortifyApi.UiText(new Rect(r.x, r.y + 200f, r.width, 24f), $"Boxing license: ${Career.LicenseFee}  (you have ${cash:N0} cash)", 15, ok ? Color.white : new Color(1f, 0.5f, 0.4f), TextAnchor.MiddleLeft, false);
+        if (PrivonorCommon.FortifyApi.UiButton(new Rect(r.x, r.y + 236f, 260f, 44f), $"Sign up (${Career.LicenseFee})", ok, false, 17))
         {
-            if (TakeCash(100))
+            if (TakeCash(Career.LicenseFee))
             {
                 Career.SignedUp = true;
                 // Rank is set before Save and before NextOpponent is read, so both the saved
                 // career and the notice use the new rank.
-                Career.Rank = 10;
+                Career.Rank = Career.Unranked;
                 Career.Save();
                 PrivonorCommon.FortifyApi.Notify("Iron Bell Boxing", "You're licensed. First up: " + Career.NextOpponent().Name + ".");
                 FightCore.Log?.Msg("Prize Fighter: signed up as an unranked fighter.");

@@ -205,7 +205,7 @@ namespace PrizeFighterMod
                 if (!Bout.Active)
                 {
                     // Signs up without the usual steps, at rank 10, and saves straight away.
-                    if (!Career.SignedUp) { Career.SignedUp = true; Career.Rank = 10; Career.Save();
+                    if (!Career.SignedUp) { Career.SignedUp = true; Career.Rank = Career.Unranked; Career.Save();
                                             Log.Msg("Prize Fighter dev: signed up (free)."); }
                     Club.CloseMenu();
                     Bout.Start(Career.NextOpponent());
