@@ -245,11 +245,11 @@ namespace PrizeFighterMod
             // RingHalf, 3.65, is half its width, which puts the ramps at its edge.
             Solid(t, new Vector3(0f, 0.5f, 0f), new Vector3(7.3f, 1.0f, 7.3f), "RingPlatform");
             // Two ramps up to it.
-            Ramp(t, new Vector3(-2.6f, 0f, -(float)RingHalf), 180f);
-            Ramp(t, new Vector3(2.6f, 0f, (float)RingHalf), 0f);
+            Ramp(t, new Vector3(-2.6f, 0f, -RingHalf), 180f);
+            Ramp(t, new Vector3(2.6f, 0f, RingHalf), 0f);
             // And a step set at each ramp, so there's a clean way up.
-            Model("PF_Steps", t, new Vector3(-2.6f, 0f, -(float)RingHalf), 180f);
-            Model("PF_Steps", t, new Vector3(2.6f, 0f, (float)RingHalf), 0f);
+            Model("PF_Steps", t, new Vector3(-2.6f, 0f, -RingHalf), 180f);
+            Model("PF_Steps", t, new Vector3(2.6f, 0f, RingHalf), 0f);
             // Four "ropes": flat solid walls on the rope line, off until a fight starts.
             RopeWalls.Clear();
             // Each wall spans y 1.0 to 4.2, from the canvas up, on the 3.3 m rope line. They stay

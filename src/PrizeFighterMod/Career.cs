@@ -154,9 +154,9 @@ internal static class Career
     /// The ladder as rows of rank, name, record, style and "is you", top first, with your line in place
     /// while you're signed up.
     /// </summary>
-    internal static List<ValueTuple<string, string, string, string, bool>> Ladder()
+    internal static List<(string, string, string, string, bool)> Ladder()
     {
-        var list = new List<ValueTuple<string, string, string, string, bool>>();
+        var list = new List<(string, string, string, string, bool)>();
         var ranked = new List<FighterDef>(Unranked);
         foreach (var i in Order) ranked.Add(Fighters[i]);
         // Rank is clamped to 0..10 so your line always falls within the loop.
@@ -168,7 +168,7 @@ internal static class Career
         {
             if (pos == me)
             {
-                list.Add(new ValueTuple<string, string, string, string, bool>(RankLabel(pos), "You", Record, "", true));
+                list.Add((RankLabel(pos), "You", Record, "", true));
                 // Your line takes a rank label, so every fighter below you is labelled one place
                 // lower.
                 pos++;
@@ -178,7 +178,7 @@ internal static class Career
             // His shown record is his starting record plus your results against him: your losses
             // are his wins.
             int w = f.Wins + LostTo[f.Index], l = f.Losses + Beaten[f.Index];
-            list.Add(new ValueTuple<string, string, string, string, bool>(RankLabel(pos), f.Name, $"{w}-{l}", f.StyleName, false));
+            list.Add((RankLabel(pos), f.Name, $"{w}-{l}", f.StyleName, false));
             pos++;
         }
         // A board of ten, unless your line sits inside it.
@@ -217,11 +217,11 @@ internal static class Career
             int I(int n) => int.TryParse(p[n], NumberStyles.Integer, CultureInfo.InvariantCulture, out int v) ? v : 0;
             // At least 13 fields are needed, through LostTo; anything shorter or not "v1" is
             // rejected.
-            if (p.Length < 13 || p[0 + 0] != "v1") return false;
+            if (p.Length < 13 || p[0] != "v1") return false;
             SignedUp = I(1) == 1;
             Rank = Mathf.Clamp(I(2), 0, Unranked);
             Wins = I(3); Losses = I(4); Draws = I(5); Kos = I(6); Defenses = I(7);
-            TitleWins = I(8); Earned = I(9); LastDefender = I(11 - 1);
+            TitleWins = I(8); Earned = I(9); LastDefender = I(10);
             Fill(Beaten, p[11]); Fill(LostTo, p[12]);
             if (p.Length > 13)                                    // records saved before the order toggle keep the default order
             {
