@@ -745,7 +745,6 @@ internal static class Bout
         Sound.Canvas(player.transform.position);
         Sound.Cheer(Arena.RingCenter, 0.8f);
         Arena.Cheer(0.95f);
-        // He walks off to the farther neutral corner.
         Vector3 mine = player.transform.position;
         Vector3 c0 = Arena.NeutralCorner(0), c1 = Arena.NeutralCorner(1);
         // He walks to the neutral corner farther from you.

@@ -238,7 +238,7 @@ internal static class Career
             }
             if (p.Length > 14) BeltOwed = I(14) == 1;
             // Not signed up always means unranked, whatever rank was stored.
-            if (!SignedUp) Rank = Unranked;             // not signed up: unranked
+            if (!SignedUp) Rank = Unranked;
             return true;
         }
         catch

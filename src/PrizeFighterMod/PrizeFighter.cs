@@ -220,12 +220,11 @@ namespace PrizeFighterMod
         }
     }
 
-    // One opponent: who he is, how he fights, what he looks like.
+    /// <summary>
+    /// One opponent: who he is, his record, how he fights, and his look.
+    /// </summary>
     internal sealed class FighterDef
     {
-        /// <summary>
-        /// One opponent: who he is, his record, how he fights, and his look.
-        /// </summary>
         public int Index;
         public string Key;
         public string First, Last, Nick;
